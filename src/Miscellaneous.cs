@@ -4,7 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Xml.Serialization;
 using System.Threading;
-using Bralavia.Logger;
+using Wigos.Logger;
 
 namespace WPKTools
 {

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 
 using LCD_545.Common;
-using Bralavia.Logger;
+using Wigos.Logger;
 
 namespace WPKTools
 {

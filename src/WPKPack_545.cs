@@ -295,7 +295,7 @@ namespace WPKTools
 
     private void CarouselToTHMTFolder()
     {
-      List<Tuple<string, string>> filenames = GetCarouselsFilenamesFromXML();
+      List<Tuple> filenames = GetCarouselsFilenamesFromXML();
 
       if (filenames == null)
       {
@@ -407,17 +407,17 @@ namespace WPKTools
       }
 
       //Get Filenames
-      List<Tuple<string, string>> old_filenames = GetCarouselsFilenamesFromXML();
+      List<Tuple> old_filenames = GetCarouselsFilenamesFromXML();
 
       //Delete key
       carousels.Remove(c);
 
       //MOve filenames to new Carousel............ 
-      foreach (Tuple<string, string> new_item in GetCarouselsFilenamesFromXML())
+      foreach (Tuple new_item in GetCarouselsFilenamesFromXML())
       {
         // The file names are read before and after the removal; each remaining carousel's .bmp
         // files are renamed from the old name to the new one so the names close the gap.
-        Tuple<string, string> old_item = old_filenames.Find(item => item.Item1 == new_item.Item1);
+        Tuple old_item = old_filenames.Find(item => item.Item1 == new_item.Item1);
         string new_path = Path.Combine(carousel_dir, old_item.Item2 + ".bmp");
         string my_path = Path.Combine(carousel_dir, new_item.Item2 + ".bmp");
 

@@ -232,7 +232,7 @@ namespace WPKTools
     {                      
       // Item1 is the ANI number and Item2 the carousel name. For example, ("7", "Intro") copies
       // ANI007.bin to CarouselDir\Intro.bin.
-      foreach (Tuple<String, String> c in GetCarouselsFilenamesFromXML())
+      foreach (Tuple c in GetCarouselsFilenamesFromXML())
       {
         Misc.CreateDirectory(CarouselDir);
         String origen = "ANI" + c.Item1.PadLeft(3, '0');
