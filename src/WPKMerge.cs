@@ -110,7 +110,7 @@ namespace WPKTools
                         }
                         else
                         {
-                            Misc.CopyDirectories(SubDirectory.FullName, Target);
+                            Misc.CopyDirectories(SubDirectory.FullName, Path.Combine(TargetPath, "Project"));
                         }
                     }
                 }
@@ -142,10 +142,6 @@ namespace WPKTools
             }
         }
 
-        /// <summary>
-        /// Because CopyDirectories nests by folder name, the source Project ends up under
-        /// TargetPath\Project\Project.
-        /// </summary>
         private Boolean MergeWPK_Client(String SourcePath, String TargetPath)
         {
             try
@@ -196,8 +192,8 @@ namespace WPKTools
             {
                 string Des_Config_Rotation_Regular_Expression = "<Screen[\\s\\S]*?\\/>";
 
-                String ConfigFileSource = Path.Combine(DirectoriesSource.FullName, "project\\THMT\\CONFIG.TML");
-                String ConfigFileTarget = Path.Combine(DirectoriesTarget.FullName, "project\\THMT\\CONFIG.TML");
+                String ConfigFileSource = Path.Combine(DirectoriesSource.FullName, "Project\\THMT\\CONFIG.TML");
+                String ConfigFileTarget = Path.Combine(DirectoriesTarget.FullName, "Project\\THMT\\CONFIG.TML");
 
                 if (!File.Exists(ConfigFileSource) || !File.Exists(ConfigFileTarget))
                 {
@@ -229,8 +225,8 @@ namespace WPKTools
         {
             try
             {
-                WPKGetPageBinFile UserBinSource = new WPKGetPageBinFile(Path.Combine(DirectoriesSource.FullName, "project\\THMT\\USR.BIN"));
-                WPKGetPageBinFile UserBintarget = new WPKGetPageBinFile(Path.Combine(DirectoriesTarget.FullName, "project\\THMT\\USR.BIN"));
+                WPKGetPageBinFile UserBinSource = new WPKGetPageBinFile(Path.Combine(DirectoriesSource.FullName, "Project\\THMT\\USR.BIN"));
+                WPKGetPageBinFile UserBintarget = new WPKGetPageBinFile(Path.Combine(DirectoriesTarget.FullName, "Project\\THMT\\USR.BIN"));
 
                 Page PageSource = UserBinSource.GetPage("Carousel");
                 Page PageTarget = UserBintarget.GetPage("Carousel");
@@ -260,7 +256,7 @@ namespace WPKTools
             // CopyDirectories wipes only its nested subfolder, so the whole target is deleted
             // first.
             Misc.DeleteDirectory(TargetPath);
-            Misc.CopyDirectories(SourcePath, TargetPath);
+            Misc.CopyDirectories(SourcePath, Path.GetDirectoryName(TargetPath));
         }
 
     }
