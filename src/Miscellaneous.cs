@@ -126,13 +126,10 @@ namespace WPKTools
             }
         }
 
-        /// <summary>
-        /// This always returns true. A non-matching path still gives true, with WPKId set to 0.
-        /// </summary>
         public static Boolean GetWPKIdByResourceName(String Path, out Int32 WPKId)
         {
             WPKId = GetWPKIdByResourceName(Path);
-            return true;
+            return WPKId != 0;
         }
 
         /// <summary>
@@ -422,19 +419,19 @@ namespace WPKTools
 
             //Extract only enables carousels
             other_carousels = other_carousels.FindAll(c => c.Enabled == "True");
-            // Dates are parsed with the current culture. If parsing fails the date becomes
+            // Dates are parsed as dd/MM/yyyy (es-ES). If parsing fails the date becomes
             // DateTime.MinValue, which can make ranges look like they overlap.
             CultureInfo ci = new CultureInfo("es-Es");
             DateTime CurrentDateFrom;
-            DateTime.TryParse(current.Schedule.DateFrom, out CurrentDateFrom);
+            DateTime.TryParse(current.Schedule.DateFrom, ci, DateTimeStyles.None, out CurrentDateFrom);
             DateTime CurrentDateTo;
-            DateTime.TryParse(current.Schedule.DateTo, out CurrentDateTo);
+            DateTime.TryParse(current.Schedule.DateTo, ci, DateTimeStyles.None, out CurrentDateTo);
             //Extract carousels that match in the dates
             List<LCD_545.Common.Carousel> carousels_in_range_date = other_carousels.FindAll(c => {
                 DateTime carouselDateFrom;
-                DateTime.TryParse(c.Schedule.DateFrom, out carouselDateFrom);
+                DateTime.TryParse(c.Schedule.DateFrom, ci, DateTimeStyles.None, out carouselDateFrom);
                 DateTime carouselDateTo;
-                DateTime.TryParse(c.Schedule.DateTo, out carouselDateTo);
+                DateTime.TryParse(c.Schedule.DateTo, ci, DateTimeStyles.None, out carouselDateTo);
 
                 // Two carousels count as overlapping when the current start or end falls inside
                 // the other range, or the current range contains the other one. The end dates are

@@ -444,6 +444,7 @@ namespace WPKTools
 
         DirectoryInfo dir = new DirectoryInfo(carousel_dir);
         FileInfo[] images = dir.GetFiles("CAR*.*");
+        Array.Sort(images, (a, b) => String.CompareOrdinal(a.Name, b.Name));
 
         Page CarPage = new Page() { Id = "0", Type = "2" };
         pages.Add(CarPage);

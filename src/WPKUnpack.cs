@@ -390,7 +390,7 @@ namespace WPKTools
           String packageZip = Path.Combine(UpdateFolder, m_tool.Unpack.PackageName);
           ZipTool.ExtractFileWith7z(packageZip, UpdateFolder);
           // Only top-level files are replaced; subfolders are neither deleted nor copied.
-          foreach (FileInfo f in new DirectoryInfo(this.TempWPKDirectory).GetFiles())
+          foreach (FileInfo f in new DirectoryInfo(m_tool.Pack.TempWPKDirectory).GetFiles())
           {
             File.Delete(f.FullName);
           }
@@ -399,7 +399,7 @@ namespace WPKTools
           // example UpdateFolder\PKG for PKG.exe.
           foreach (System.IO.FileInfo f in new DirectoryInfo(Path.Combine(UpdateFolder, Path.GetFileNameWithoutExtension(packageZip))).GetFiles())
           {
-            File.Copy(f.FullName, Path.Combine(this.TempWPKDirectory, f.Name));
+            File.Copy(f.FullName, Path.Combine(m_tool.Pack.TempWPKDirectory, f.Name));
           }
         }
         TempDirectory = temp;

@@ -49,3 +49,22 @@ public class NamesTests
     Assert.Equal(Constants.INTOUCH43_VERSION, tool.GetVersionOfDll(root));
   }
 }
+
+public class MiscTests
+{
+  [Fact]
+  public void FoldersAndTables()
+  {
+    string root = Sandbox.Fresh("misc");
+    Directory.CreateDirectory(Path.Combine(root, "a", "b"));
+    File.WriteAllText(Path.Combine(root, "a", "b", "f.txt"), "F");
+    Misc.CopyDirectories(Path.Combine(root, "a"), Path.Combine(root, "t"));
+    Assert.Equal("F", File.ReadAllText(Path.Combine(root, "t", "a", "b", "f.txt")));
+    Misc.DeleteDirectory(Path.Combine(root, "t"));
+    Assert.False(Directory.Exists(Path.Combine(root, "t")));
+
+    System.Data.DataTable table = WPKBase.ToDataTable(new System.Collections.Generic.List<ItemValues> { new ItemValues("CAR_01_01", "5000") });
+    Assert.Equal("name", table.Columns[0].ColumnName);
+    Assert.Equal("5000", table.Rows[0]["value"]);
+  }
+}
