@@ -40,6 +40,11 @@ namespace WSI.Common
 
   public static class WPKResources
   {
+    /// <summary>
+    /// Readers and writers on other threads (WPKResource) take turns, as in a database.
+    /// </summary>
+    private static readonly Object Store = new Object();
+
     private static String PathOf(int id)
     {
       return Path.Combine(Path.Combine(Directory.GetCurrentDirectory(), "WPKDatabase"), id + ".xml");
@@ -56,6 +61,7 @@ namespace WSI.Common
     public static Boolean SaveWPK(WPKResourceModel model)
     {
       Directory.CreateDirectory(Path.GetDirectoryName(PathOf(model.Id)));
+      lock (Store)
       using (FileStream file = File.Create(PathOf(model.Id)))
       {
         new XmlSerializer(typeof(WPKResourceModel)).Serialize(file, model);
@@ -70,6 +76,7 @@ namespace WSI.Common
       {
         return false;
       }
+      lock (Store)
       using (FileStream file = File.OpenRead(PathOf(id)))
       {
         model = (WPKResourceModel)new XmlSerializer(typeof(WPKResourceModel)).Deserialize(file);

@@ -43,6 +43,12 @@ public class ResourceTests
       Assert.Equal(signature, resource.Model.Signature);
       Assert.NotEqual(Constants.INTOUCH43_VERSION, signature);
       Assert.True(updates > 0);
+
+      WPKResourceModel model;
+      WPKResources.LoadWPK(545, out model, false);
+      model.Signature = "changed";
+      WPKResources.SaveWPK(model);
+      Until(() => resource.Ready && resource.Model.Signature == "changed");
     }
     finally
     {
