@@ -81,10 +81,6 @@ namespace WSI.Common
       {
         model = (WPKResourceModel)new XmlSerializer(typeof(WPKResourceModel)).Deserialize(file);
       }
-      if (withoutData)
-      {
-        model.Data = null;
-      }
       return true;
     }
 
