@@ -16,7 +16,7 @@ static class Sandbox
     // The test host under Mono gives the domain's base folder without the trailing separator that
     // .NET Framework gives; ZipTool appends "7z.exe" to it.
     AppDomainSetup setup = (AppDomainSetup)typeof(AppDomain).GetProperty("SetupInformationNoCopy", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AppDomain.CurrentDomain);
-    setup.ApplicationBase = Path.GetDirectoryName(typeof(Sandbox).Assembly.Location) + Path.DirectorySeparatorChar;
+    setup.ApplicationBase = setup.ApplicationBase.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
   }
 
   public static string Fresh(string name)
