@@ -377,6 +377,7 @@ namespace WPKTools
 
             // CREATE APPLICATION SUBFOLDERS...
             Directory.CreateDirectory(WorkingFolder);
+            this.Tool.Unpack.m_bin_loaded = false;
 
             // These flags make the download go on to extraction, then bitmap conversion, before
             // READY.

@@ -18,7 +18,7 @@ namespace WPKTools
 
     /// <summary>
     /// Holds the result of UsrBinToConfiguration so that ConvertImagesToBmp(elements) loads it only
-    /// once. After a failed load it stays false, so the next call tries again.
+    /// once per download. After a failed load it stays false, so the next call tries again.
     /// </summary>
     public bool m_bin_loaded { get; set; }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using LCD_545.Common;
 using WPKTools;
@@ -23,11 +24,11 @@ public class ResourceTests
   public void DownloadsThenSaves()
   {
     string root = Sandbox.Fresh("resource");
-    Assert.True(new WPKTool(545).Pack.SaveWPKtoDB(Sandbox.Wpk(Sandbox.Package(Path.Combine(root, "in"), "pkg", 1))));
+    Assert.True(new WPKTool(545).Pack.SaveWPKtoDB(Sandbox.Wpk(Sandbox.Package(Path.Combine(root, "in"), "pkg", 2))));
     long id;
     string signature;
     WPKResources.ReadWPKResourceIdAndSignature(545, out id, out signature);
-    WPKResource resource = new WPKResource(545) { FilteredElements = new string[0] };
+    WPKResource resource = new WPKResource(545) { FilteredElements = new[] { "AZUL_ROSCA", "Carousel" } };
     int updates = 0;
     resource.UpdateStatus += (s, e) => updates++;
     try
@@ -44,11 +45,15 @@ public class ResourceTests
       Assert.NotEqual(Constants.INTOUCH43_VERSION, signature);
       Assert.True(updates > 0);
 
+      // A package with other carousels, stored elsewhere under a new signature, is exported anew.
+      Assert.True(new WPKTool(545).Pack.SaveWPKtoDB(Sandbox.Wpk(Sandbox.Package(Path.Combine(root, "next"), "next", 1, 1, 1))));
       WPKResourceModel model;
       WPKResources.LoadWPK(545, out model, false);
       model.Signature = "changed";
       WPKResources.SaveWPK(model);
       Until(() => resource.Ready && resource.Model.Signature == "changed");
+      string carousel = Path.Combine(root, "WPKPackages", "LCD_545", "Carousel");
+      Assert.Equal(new[] { "CAR_01_01.bmp", "CAR_02_01.bmp", "CAR_03_01.bmp" }, Array.ConvertAll(Directory.GetFiles(carousel, "*.bmp"), Path.GetFileName).OrderBy(f => f));
     }
     finally
     {

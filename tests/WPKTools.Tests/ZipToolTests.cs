@@ -45,6 +45,8 @@ public class NamesTests
     Assert.False(tool.NeededPacketAsResource(545));
 
     Assert.Equal("", tool.GetVersionOfDll(root));
+    File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LCD_Interface.dll"), Path.Combine(root, "LCD_Interface.dll"));
+    Assert.Equal(LCD.Common.LCDConstants.Display.ModelVersion.INTOUCH_545_VERSION, tool.GetVersionOfDll(tool.TempWPKDirectory));
     File.Copy(typeof(Configuration).Assembly.Location, Path.Combine(root, "LCD_545.Common.dll"));
     Assert.Equal(Constants.INTOUCH43_VERSION, tool.GetVersionOfDll(root));
   }
