@@ -95,10 +95,9 @@ namespace WPKTools
          if (File.Exists(_userBinFile))
          {
             String fileString = File.ReadAllText(_userBinFile);
-            // Throws when the file has no "<", because Substring gets -1. Replace removes every
-            // occurrence of the signature text, not only the leading one.
+            // Throws when the file has no "<", because Substring gets -1. The signature may be empty.
             _firma = fileString.Substring(0, fileString.IndexOf("<"));
-            _xml = fileString.Replace(_firma, "");
+            _xml = fileString.Substring(_firma.Length);
 
             if (String.IsNullOrEmpty(_xml))
             {

@@ -119,6 +119,7 @@ namespace WPKTools
 
         private void CopyKernelProjectPart(DirectoryInfo Directory, String TargetPath)
         {
+            Misc.CreateDirectory(TargetPath);
             foreach (FileInfo file in Directory.GetFiles())
             {
                 if (!IsClientImage(Path.GetFileNameWithoutExtension(file.Name)))
@@ -183,7 +184,7 @@ namespace WPKTools
         private Boolean SaveClientConfiguration(DirectoryInfo DirectoriesSource, DirectoryInfo DirectoriesTarget)
         {
             return SaveCarouselClient(DirectoriesSource, DirectoriesTarget)
-                   && SaveRotationClient(DirectoriesSource, DirectoriesTarget);
+                   & SaveRotationClient(DirectoriesSource, DirectoriesTarget);
         }
 
         private Boolean SaveRotationClient(DirectoryInfo DirectoriesSource, DirectoryInfo DirectoriesTarget)

@@ -379,7 +379,7 @@ namespace WPKTools
       {
         using (Bitmap b = new Bitmap(file.FullName))
         {
-          Bitmap b2 = new Bitmap(b);
+          using (Bitmap b2 = new Bitmap(b))
           // Carousel images must fit within 480 by 272; the first larger image fails the whole
           // check.
           if (b2.Width > 480 || b2.Height > 272)

@@ -148,7 +148,7 @@ namespace WPKTools
             {
                 if (m_thread == null)
                 {
-                    m_thread = new Thread(this.WPKResourceManager);
+                    m_thread = new Thread(this.WPKResourceManager) { IsBackground = true };
                 }
                 return m_thread;
             }
@@ -323,6 +323,12 @@ namespace WPKTools
                     return;
                 }
 
+                // Package 545 takes its Model from the download; any other id keeps the one loaded
+                // here, so the next check sees the new signature.
+                if (this.Id != 545)
+                {
+                    this.Model = _resource_model;
+                }
                 this.Status = WPKResourceStatus.INIT;
                 this.WaitingTime = DEFAULT_WAIT_TIME;
             }
@@ -401,11 +407,17 @@ namespace WPKTools
                 this.Downloading = true;
 
                 WPKResourceModel _res_model;
-                // Model is replaced only on success. On a false result, Status still advances with
-                // the previous Model.
+                // Model is replaced only on success. On a false result, Status stays DOWNLOADING, so
+                // the download is retried after ERROR_WAIT_TIME.
                 if (this.Tool.Unpack.GetWPKFromDBInternal(WorkingFolder, out _res_model))
                 {
                     this.Model = _res_model;
+                }
+                else
+                {
+                    this.ProcessStatus = ProcessStatusCode.DOWNLOAD_ERROR;
+                    this.WaitingTime = ERROR_WAIT_TIME;
+                    return;
                 }
 
                 // A null value from Unpack keeps the directory recorded earlier.

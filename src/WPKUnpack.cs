@@ -67,8 +67,8 @@ namespace WPKTools
     /// <param name="TargetPath">Carpeta destino</param>
     public Boolean ExtractFileFromLocal_GUI(String SourcePath, String TargetPath)
     {
-      // This method raises no events and does no conversion. It returns false only on an
-      // exception; a missing SourcePath still returns true.
+      // This method raises no events and does no conversion. It returns false on an exception
+      // or a missing SourcePath.
       try
       {
         this.TempDirectory = TargetPath;
@@ -76,7 +76,7 @@ namespace WPKTools
         // Descomprimir archivo
         ZipTool.ExtractFileWith7z(SourcePath, TargetPath);
 
-        return true;
+        return File.Exists(SourcePath);
       }
       catch (Exception ex)
       {
@@ -211,11 +211,12 @@ namespace WPKTools
 
           return false;
         }
-        // Uses the PackageName set by the load to find the archive inside TargetPath.
+        // Uses the PackageName set by the load to find the archive inside TargetPath; with no
+        // package stored, there is no archive and this fails.
         ExtractFileFromLocal(TargetPath);
 
 
-        return true;
+        return File.Exists(Path.Combine(TargetPath, this.PackageName));
       }
       catch (Exception ex)
       {

@@ -44,6 +44,8 @@ namespace WPKTools
             " -sfx7z.sfx -m0=LZMA2:d16m:fb32 -md=32M -mmt=8 -ms=2g");
 
         process.Start();
+        // Output is read to the end before waiting, so a full pipe cannot keep 7z from exiting.
+        process.StandardOutput.ReadToEnd();
         process.WaitForExit();// Wait for process to exit
         process.Close();
         process.Dispose();
@@ -74,6 +76,7 @@ namespace WPKTools
         process.StartInfo.Arguments = ("x " + QuoteArgument(FilePath) + " -o" + QuoteArgument(outputDirectory));
 
         process.Start();
+        process.StandardOutput.ReadToEnd();
         process.WaitForExit(); // Wait for process to exit
         process.Close();
         process.Dispose();

@@ -68,7 +68,17 @@ public class MergeTests
     WPKMerge merge = new WPKTool(545).Merge;
     Assert.True(merge.IsClientImage("ANI014") && merge.IsClientImage("ANI015"));
     Assert.False(merge.IsClientImage("ANI016") || merge.IsClientImage("CONFIG"));
-    Assert.False(merge.MergeWPK(Path.Combine(Sandbox.Fresh("nomerge"), "missing"), "target", WPKMerge.MergeType.KERNEL));
+    string root = Sandbox.Fresh("nomerge");
+    Assert.False(merge.MergeWPK(Path.Combine(root, "missing"), "target", WPKMerge.MergeType.KERNEL));
+
+    // Into a new folder, then from a package whose USR.BIN has no carousel page: the rotation stays.
+    string source = Sandbox.Package(Path.Combine(root, "s"), "new", 1);
+    Assert.True(merge.MergeWPK(source, Path.Combine(root, "new"), WPKMerge.MergeType.KERNEL));
+    Assert.True(File.Exists(Path.Combine(root, "new", "Project", "THMT", "ANI300.bin")));
+    string target = Sandbox.Package(Path.Combine(root, "t"), "old", 1);
+    File.WriteAllText(Path.Combine(source, "Project", "THMT", "USR.BIN"), "<Configuration />");
+    Assert.True(merge.MergeWPK(source, target, WPKMerge.MergeType.KERNEL));
+    Assert.Contains("Rotation=\"old\"", File.ReadAllText(Path.Combine(target, "Project", "THMT", "CONFIG.TML")));
   }
 
   [Fact]
@@ -82,5 +92,12 @@ public class MergeTests
     Assert.StartsWith("sig" + System.Environment.NewLine + "<?xml", File.ReadAllText(usrBin));
     Assert.Equal(2, new WPKGetPageBinFile(usrBin).GetPage("Carousel").Carousels.Count);
     Assert.Null(new WPKGetPageBinFile(usrBin).GetPage("Games"));
+
+    // Without a signature in front, the page still loads and is saved as plain XML.
+    File.WriteAllText(usrBin, File.ReadAllText(usrBin).Substring(("sig" + System.Environment.NewLine).Length));
+    file = new WPKGetPageBinFile(usrBin);
+    Assert.Equal(2, file.GetPage("Carousel").Carousels.Count);
+    Assert.True(file.SavePageInConfigurationFile());
+    Assert.StartsWith("<?xml", File.ReadAllText(usrBin));
   }
 }

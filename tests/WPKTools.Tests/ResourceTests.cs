@@ -60,4 +60,26 @@ public class ResourceTests
       resource.MainThread.Abort();
     }
   }
+
+  [Fact]
+  public void FailedDownloadRetriesAndOtherIdsAreWatched()
+  {
+    Sandbox.Fresh("resources");
+    WPKResource failed = new WPKResource(545) { FilteredElements = new string[0] };
+    WPKResource other = new WPKResource(12);
+    try
+    {
+      Assert.True(failed.MainThread.IsBackground);
+      Until(() => failed.ProcessStatus == WPKResource.ProcessStatusCode.DOWNLOAD_ERROR);
+      Assert.Equal(WPKResource.WPKResourceStatus.DOWNLOADING, failed.Status);
+
+      WPKResources.SaveWPK(new WPKResourceModel(12, "LCD_12", 0, ".wpk", "stored", "1", new MemoryStream(new byte[1])));
+      Until(() => other.Ready && other.Model.Signature == "stored");
+    }
+    finally
+    {
+      failed.MainThread.Abort();
+      other.MainThread.Abort();
+    }
+  }
 }

@@ -20,7 +20,7 @@ public class UnpackTests
     string root = Sandbox.Fresh("download");
     WPKTool tool = new WPKTool(545);
     List<string> texts = Texts(tool.Unpack);
-    tool.Unpack.ExtractFileFromDB_DLL(Path.Combine(root, "none"));
+    Assert.False(tool.Unpack.ExtractFileFromDB_DLL(Path.Combine(root, "none")));
     Assert.Equal("complete " + tool.GetResource("STR_INTOUCH_FAIL_EXTRACT"), texts[texts.Count - 1]);
 
     Assert.True(tool.Pack.SaveWPKtoDB(Sandbox.Wpk(Sandbox.Package(root, "pkg", 2))));
@@ -45,6 +45,7 @@ public class UnpackTests
     unpack.ExtractFileFromLocal(Path.Combine(root, "missing.wpk"), Path.Combine(root, "out"));
     Assert.Equal("complete " + unpack.GetResource("STR_INTOUCH_FAIL_EXTRACT"), texts[texts.Count - 1]);
     Assert.True(Directory.Exists(Path.Combine(root, "out", "LCD_545")));
+    Assert.False(unpack.ExtractFileFromLocal_GUI(Path.Combine(root, "missing.wpk"), Path.Combine(root, "out")));
   }
 
   [Fact]
