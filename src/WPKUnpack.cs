@@ -216,7 +216,7 @@ namespace WPKTools
         ExtractFileFromLocal(TargetPath);
 
 
-        return File.Exists(Path.Combine(TargetPath, this.PackageName));
+        return File.Exists(TempWPKFile);
       }
       catch (Exception ex)
       {
