@@ -9,20 +9,20 @@ namespace WPKTools
     /// <summary>
     /// Comprime carpeta utilizando 7zip
     /// </summary>
-    /// <param name="InputDirectory">Carpeta origen</param>
-    public static void CompressFileWith7z(String InputDirectory)
+    /// <param name="FilePath">Archivo final</param>
+    public static void CompressFileWith7z(String FilePath)
     {
       // For example, "out\PKG.wpk" becomes "out\PKG".
-      String FilePath = Path.Combine(Path.GetDirectoryName(InputDirectory), Path.GetFileNameWithoutExtension(InputDirectory));
-      CompressFileWith7z(InputDirectory, FilePath);
+      String InputDirectory = Path.Combine(Path.GetDirectoryName(FilePath), Path.GetFileNameWithoutExtension(FilePath));
+      CompressFileWith7z(FilePath, InputDirectory);
     }
 
     /// <summary>
     /// Comprime carpeta utilizando 7zip
     /// </summary>
-    /// <param name="InputDirectory">Carpeta origen</param>
     /// <param name="FilePath">Archivo final</param>
-    public static void CompressFileWith7z(String InputDirectory, String FilePath)
+    /// <param name="InputDirectory">Carpeta origen</param>
+    public static void CompressFileWith7z(String FilePath, String InputDirectory)
     {
       // Detener procesos
       foreach (Process process in Process.GetProcessesByName("7z"))
@@ -32,7 +32,7 @@ namespace WPKTools
       }
       
       // Borrar archivo
-      Misc.DeleteFile(InputDirectory);
+      Misc.DeleteFile(FilePath);
 
       using (Process process = new Process())
       {
@@ -40,7 +40,7 @@ namespace WPKTools
         process.StartInfo.CreateNoWindow = true;
         process.StartInfo.UseShellExecute = false;
         process.StartInfo.RedirectStandardOutput = true;
-        process.StartInfo.Arguments = ("a -t7z " + QuoteArgument(InputDirectory) + " " + QuoteArgument(FilePath) +
+        process.StartInfo.Arguments = ("a -t7z " + QuoteArgument(FilePath) + " " + QuoteArgument(InputDirectory) +
             " -sfx7z.sfx -m0=LZMA2:d16m:fb32 -md=32M -mmt=8 -ms=2g");
 
         process.Start();
