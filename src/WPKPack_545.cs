@@ -173,7 +173,7 @@ namespace WPKTools
       // build there is nothing to merge.
       if (WPKResources.ExistsWPK(545))
       {
-        Tool.Unpack.ExtractaAndUpdate();
+        Tool.Unpack.ExtractAndUpdate();
       }
     }
 

@@ -375,7 +375,7 @@ namespace WPKTools
     /// <summary>
     /// Extrae el contenido del fichero a actualizar, copiando el contenido en el paquete que contiene la información del touch.
     /// </summary>
-    internal void ExtractaAndUpdate()
+    internal void ExtractAndUpdate()
     {
       try
       {
