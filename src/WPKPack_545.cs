@@ -270,12 +270,12 @@ namespace WPKTools
         foreach (FileInfo file in dir.GetFiles("*.*"))
         {
           // only images matching the enum reference.
-          string _with_extension = Path.GetFileNameWithoutExtension(file.Name);
+          string _without_extension = Path.GetFileNameWithoutExtension(file.Name);
           // Only files whose name exactly matches an ANIReference name are converted; any other
           // file is ignored.
-          if (Array.IndexOf(Enum.GetNames(typeof(ANIReference)), _with_extension) >= 0)
+          if (Array.IndexOf(Enum.GetNames(typeof(ANIReference)), _without_extension) >= 0)
           {
-            int image_id = (int)Enum.Parse(typeof(ANIReference), _with_extension, true);
+            int image_id = (int)Enum.Parse(typeof(ANIReference), _without_extension, true);
             // The file is named after the enum value padded to three digits; for example, a value
             // of 7 with .bmp gives ANI007.bmp.
             string new_filename = "ANI" + image_id.ToString().PadLeft(3, '0') + file.Extension;
@@ -418,12 +418,12 @@ namespace WPKTools
         // The file names are read before and after the removal; each remaining carousel's .bmp
         // files are renamed from the old name to the new one so the names close the gap.
         Tuple old_item = old_filenames.Find(item => item.Item1 == new_item.Item1);
-        string new_path = Path.Combine(carousel_dir, old_item.Item2 + ".bmp");
-        string my_path = Path.Combine(carousel_dir, new_item.Item2 + ".bmp");
+        string old_path = Path.Combine(carousel_dir, old_item.Item2 + ".bmp");
+        string new_path = Path.Combine(carousel_dir, new_item.Item2 + ".bmp");
 
-        if (new_path != my_path)
+        if (old_path != new_path)
         {
-          File.Move(new_path, my_path);
+          File.Move(old_path, new_path);
         }
       }
     }
