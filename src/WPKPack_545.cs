@@ -379,10 +379,9 @@ namespace WPKTools
       {
         using (Bitmap b = new Bitmap(file.FullName))
         {
-          using (Bitmap b2 = new Bitmap(b))
           // Carousel images must fit within 480 by 272; the first larger image fails the whole
           // check.
-          if (b2.Width > 480 || b2.Height > 272)
+          if (b.Width > 480 || b.Height > 272)
           {
             return false;
           }
