@@ -353,12 +353,11 @@ namespace WPKTools
                     {
                         LCD_545.Common.Animation animation = carrousel.Animations[n2];
 
-                        string s1 = animation.TopWayVaribleAnimation;
-                        string s2 = "CAR_" + (n1 + 1).ToString().PadLeft(2, '0') + "_" + (n2 + 1).ToString().PadLeft(2, '0');
-                        string s3 = animation.Time.ToString();
+                        string aniNumber = animation.TopWayVaribleAnimation;
+                        string fileName = "CAR_" + (n1 + 1).ToString().PadLeft(2, '0') + "_" + (n2 + 1).ToString().PadLeft(2, '0');
+                        string time = animation.Time.ToString();
 
-                        Tuple visa = new Tuple(s1,s2,s3);
-                        TupleList.Add(visa);
+                        TupleList.Add(new Tuple(aniNumber, fileName, time));
                     }
                 }
             }
@@ -386,10 +385,9 @@ namespace WPKTools
                 // Lookup is by animation variable, and the first match wins, so animations that
                 // share a variable get the same name and time. If no entry matches, Find returns
                 // null and .Item2 throws.
-                string s1 = TupleList.Find(file => file.Item1 == item.TopWayVaribleAnimation).Item2;
-                string s2 = TupleList.Find(file => file.Item1 == item.TopWayVaribleAnimation).Item3;
-                ItemValues iv = new ItemValues(s1,s2);
-                itemvalues.Add(iv);
+                string fileName = TupleList.Find(file => file.Item1 == item.TopWayVaribleAnimation).Item2;
+                string time = TupleList.Find(file => file.Item1 == item.TopWayVaribleAnimation).Item3;
+                itemvalues.Add(new ItemValues(fileName, time));
             }
 
             return itemvalues;
