@@ -521,21 +521,20 @@ namespace WPKTools
         /// </summary>
         public LCD_545.Common.Page UsrBinGameToConfiguration(String path)
         {
-            LCD_545.Common.Page pagem = null;
-            String Xml = String.Empty;
+            LCD_545.Common.Page page = null;
             try
             {
                 String FilePathAndName = Path.Combine(path, "USR.BIN");
                 if (File.Exists(FilePathAndName))
                 {
-                    pagem = Config.LoadPageFromString(File.ReadAllText(FilePathAndName));
+                    page = Config.LoadPageFromString(File.ReadAllText(FilePathAndName));
                 }
             }
             catch
             {
-                return pagem;
+                return page;
             }
-            return pagem;
+            return page;
         }
         
         /// <summary>
