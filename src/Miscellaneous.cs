@@ -546,11 +546,9 @@ namespace WPKTools
             SetVersion();
             FolderSignature = LCD_545.Common.Shared.CreateFolderSignature(path);
             
-            // Joining a single string is a no-op, so the header is just the signature. The XML
-            // then follows on the next line, which SplitDocument expects.
-            String StringHeader = String.Join(Environment.NewLine, FolderSignature);
-            
-            String StringContent = String.Join(Environment.NewLine, StringHeader, Config.ConfigurationToXML());
+            // The header is just the signature. The XML then follows on the next line, which
+            // SplitDocument expects.
+            String StringContent = String.Join(Environment.NewLine, FolderSignature, Config.ConfigurationToXML());
 
             String Filename = Path.Combine(GetTHMTInFolder(path), "USR.BIN");
 
