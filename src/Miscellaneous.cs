@@ -126,9 +126,9 @@ namespace WPKTools
             }
         }
 
-        public static Boolean GetWPKIdByResourceName(String Path, out Int32 WPKId)
+        public static Boolean GetWPKIdByResourceName(String WPKPath, out Int32 WPKId)
         {
-            WPKId = GetWPKIdByResourceName(Path);
+            WPKId = GetWPKIdByResourceName(WPKPath);
             return WPKId != 0;
         }
 
