@@ -721,12 +721,9 @@ namespace WPKTools
 
         public virtual void OnEvent(EventHandler eventHandler, String text)
         {
-             EventArgs<String> args = new EventArgs<String>();
-             args.value = text;
-             
              if (eventHandler != null)
              {
-                 eventHandler(this, args);
+                 eventHandler(this, new EventArgs<String>(text));
              }
          }
         

@@ -654,10 +654,9 @@ namespace WPKTools
         /// </summary>
         public virtual void OnEvent(EventHandler eventHandler)
         {
-            EventArgs e = System.EventArgs.Empty;
             if (eventHandler != null)
             {
-                eventHandler(this, e);
+                eventHandler(this, EventArgs.Empty);
             }
         }
 
