@@ -86,10 +86,10 @@ namespace WPKTools
             return false;
         }
 
-        private void CopyKernelFolders(DirectoryInfo Directories, String TargetPath)
+        private void CopyKernelFolders(DirectoryInfo DirSource, String TargetPath)
         {
             String Target;
-            foreach (DirectoryInfo Directory in Directories.GetDirectories())
+            foreach (DirectoryInfo Directory in DirSource.GetDirectories())
             {
                 // Every top-level folder except Project is copied whole. Inside Project only THMT
                 // is merged file by file, so the target's client images survive.
@@ -132,9 +132,9 @@ namespace WPKTools
             }
         }
 
-        private void DeleteKernelFolders(DirectoryInfo Directories)
+        private void DeleteKernelFolders(DirectoryInfo DirTarget)
         {
-            foreach (DirectoryInfo Directory in Directories.GetDirectories())
+            foreach (DirectoryInfo Directory in DirTarget.GetDirectories())
             {
                 if (Directory.Name.ToUpper() != "Project".ToUpper())
                 {
@@ -159,12 +159,12 @@ namespace WPKTools
             return false;
         }
         
-        private void CopyKernel(FileInfo[] FilesSource, FileInfo[] FilesTarget, DirectoryInfo DirectoriesSource, DirectoryInfo DirectoriesTarget)
+        private void CopyKernel(FileInfo[] FilesSource, FileInfo[] FilesTarget, DirectoryInfo DirSource, DirectoryInfo DirTarget)
         {
             // Client data is merged into the source files before anything is copied, so the copy
             // carries it over. Its boolean result is ignored, so copying continues even if saving
             // fails.
-            SaveClientConfiguration(DirectoriesSource, DirectoriesTarget);
+            SaveClientConfiguration(DirSource, DirTarget);
 
             // Target top-level files are removed first, because File.Copy without overwrite throws
             // on existing files.
@@ -172,29 +172,29 @@ namespace WPKTools
 
             foreach (var file in FilesSource)
             {
-                File.Copy(file.FullName, Path.Combine(DirectoriesTarget.FullName, file.Name));
+                File.Copy(file.FullName, Path.Combine(DirTarget.FullName, file.Name));
             }
 
             // Project is kept so the THMT merge can leave the client images behind. Every other
             // folder is rebuilt from the source.
-            DeleteKernelFolders(DirectoriesTarget);
-            CopyKernelFolders(DirectoriesSource, DirectoriesTarget.FullName);
+            DeleteKernelFolders(DirTarget);
+            CopyKernelFolders(DirSource, DirTarget.FullName);
         }
 
-        private Boolean SaveClientConfiguration(DirectoryInfo DirectoriesSource, DirectoryInfo DirectoriesTarget)
+        private Boolean SaveClientConfiguration(DirectoryInfo DirSource, DirectoryInfo DirTarget)
         {
-            return SaveCarouselClient(DirectoriesSource, DirectoriesTarget)
-                   & SaveRotationClient(DirectoriesSource, DirectoriesTarget);
+            return SaveCarouselClient(DirSource, DirTarget)
+                   & SaveRotationClient(DirSource, DirTarget);
         }
 
-        private Boolean SaveRotationClient(DirectoryInfo DirectoriesSource, DirectoryInfo DirectoriesTarget)
+        private Boolean SaveRotationClient(DirectoryInfo DirSource, DirectoryInfo DirTarget)
         {
             try
             {
                 string Des_Config_Rotation_Regular_Expression = "<Screen[\\s\\S]*?\\/>";
 
-                String ConfigFileSource = Path.Combine(DirectoriesSource.FullName, "Project\\THMT\\CONFIG.TML");
-                String ConfigFileTarget = Path.Combine(DirectoriesTarget.FullName, "Project\\THMT\\CONFIG.TML");
+                String ConfigFileSource = Path.Combine(DirSource.FullName, "Project\\THMT\\CONFIG.TML");
+                String ConfigFileTarget = Path.Combine(DirTarget.FullName, "Project\\THMT\\CONFIG.TML");
 
                 if (!File.Exists(ConfigFileSource) || !File.Exists(ConfigFileTarget))
                 {
@@ -222,15 +222,15 @@ namespace WPKTools
             }
         }
         
-        private Boolean SaveCarouselClient(DirectoryInfo DirectoriesSource, DirectoryInfo DirectoriesTarget)
+        private Boolean SaveCarouselClient(DirectoryInfo DirSource, DirectoryInfo DirTarget)
         {
             try
             {
-                WPKGetPageBinFile UserBinSource = new WPKGetPageBinFile(Path.Combine(DirectoriesSource.FullName, "Project\\THMT\\USR.BIN"));
-                WPKGetPageBinFile UserBintarget = new WPKGetPageBinFile(Path.Combine(DirectoriesTarget.FullName, "Project\\THMT\\USR.BIN"));
+                WPKGetPageBinFile UserBinSource = new WPKGetPageBinFile(Path.Combine(DirSource.FullName, "Project\\THMT\\USR.BIN"));
+                WPKGetPageBinFile UserBinTarget = new WPKGetPageBinFile(Path.Combine(DirTarget.FullName, "Project\\THMT\\USR.BIN"));
 
                 Page PageSource = UserBinSource.GetPage("Carousel");
-                Page PageTarget = UserBintarget.GetPage("Carousel");
+                Page PageTarget = UserBinTarget.GetPage("Carousel");
 
                 if (PageSource != null && PageTarget != null)
                 {
