@@ -71,7 +71,7 @@ namespace WPKTools
 
             return null;
          }
-         catch (Exception Ex)
+         catch (Exception)
          {
             return null;
          }
@@ -123,7 +123,7 @@ namespace WPKTools
                File.WriteAllText(_userBinFile, content);
                return true;
             }
-            catch (Exception Ex)
+            catch (Exception)
             {
                return false;
             }
